@@ -3,7 +3,7 @@ using UnityEngine;
 public class DragPenetrationTrigger : MonoBehaviour {
 
 	/// <summary>
-	/// Only a pickup that is no longer held is released here, and the manager's current reference
+	/// A held spunge or bomb dragged into the trigger is let go, and the manager's current reference
 	/// is cleared first.
 	/// </summary>
 	void OnTriggerEnter2D(Collider2D other) {
@@ -12,7 +12,7 @@ public class DragPenetrationTrigger : MonoBehaviour {
 		{
 			Spunge spunge = other.gameObject.GetComponent<Spunge>();
 
-			if(!spunge.held)
+			if(spunge.held)
 			{			
 				GameManager.instance.currentSpunge = null;				
 				spunge.OnReleased();
@@ -23,7 +23,7 @@ public class DragPenetrationTrigger : MonoBehaviour {
 		{
 			Bomb bomb = other.gameObject.GetComponent<Bomb>();
 
-			if(!bomb.held)
+			if(bomb.held)
 			{			
 				GameManager.instance.currentBomb = null;				
 				bomb.OnReleased();

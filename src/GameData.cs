@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Diagnostics;
 using System.IO;
-using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Game data.

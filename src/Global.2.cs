@@ -74,6 +74,17 @@ public partial class Global : MonoBehaviour
 
         IAB.Init();
 
+        // Licence check: the listener's answer lets the licensing service go.
+        var activity = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
+        var license = new android.content.ServiceConnection();
+        license.onConnected += (binder) =>
+        {
+            var listener = new LicenseResultListener();
+            listener.onVerifyLicense += () => license.Unbind(activity);
+            new LicensingService(binder).checkLicense(new System.Random().NextInt64(), activity.Call<string>("getPackageName"), listener);
+        };
+        license.Bind(activity, LicensingService.DESCRIPTOR, LicensingService.PACKAGE);
+
         validAppReceiptFound = true;
     }
 

@@ -18,7 +18,7 @@ public class LicenseResultListener : Binder
     {
         switch (code)
         {
-            case Binder.INTERFACE_TRANSACTION:
+            case IBinder.INTERFACE_TRANSACTION:
                 reply.writeString (DESCRIPTOR);
                 return true;
 

@@ -78,7 +78,7 @@ namespace android.os
 		
 		public bool transact(int code, Parcel data, Parcel reply, int flags)
 		{
-			return jo.Call<bool>("transact", code, data.jo, reply.jo, flags);
+			return jo.Call<bool>("transact", code, data.jo, reply != null ? reply.jo : null, flags);
 		}
 	}
 	

@@ -1,0 +1,9 @@
+/// <summary>
+/// Time scopes of a leaderboard query.
+/// </summary>
+public enum GKLeaderboardTimeScope
+{
+	Today,
+	Week,
+	AllTime
+}

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Boots the game as a launch does, with a clean save folder, and drives its frames.</summary>
+public abstract class TestGame : IDisposable
+{
+	// GameData caches the save folder for the process, so every test uses this one.
+	public static readonly string DataPath = Path.Combine(Path.GetTempPath(), "spunge-tests-" + Environment.ProcessId);
+	protected readonly StringWriter output = new StringWriter();
+	protected readonly GameRunner runner;
+
+	protected TestGame()
+	{
+		if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
+		AndroidStubs.PlayStore.billing.Clear();
+		GameData.ResetData();
+		GameData.ResetScore();
+		runner = new GameRunner(output);
+		runner.Start(DataPath);
+	}
+
+	public virtual void Dispose() { Assert.Empty(Engine.errors); }
+
+	protected static void Frames(int n) { Engine.Run(n); }
+
+	protected static void Seconds(float s) { Engine.Run((int)(s * 60)); }
+
+	protected static T Find<T>(string path) { return GameObject.Find(path).GetComponent<T>(); }
+
+	protected static void Press(string path) { Find<Button>(path).onClick.Invoke(); Frames(1); }
+
+	protected static void Play() { Press("Canvas/HUD/StartScreen/PlayButton"); }
+
+	protected static string Text(string path) { return Find<Text>("Canvas/HUD/" + path).text; }
+
+	protected static Vector2 ScreenOf(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
+
+	/// <summary>Plays until the first wave runs.</summary>
+	protected static void PlayToWave()
+	{
+		Play();
+		for (int i = 0; i < 600 && !WaveManager.instance.waveActive; i++) Frames(1);
+		Assert.True(WaveManager.instance.waveActive);
+	}
+
+	protected static T[] Live<T>() where T : Component
+	{
+		return Engine.AllObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>()).Where(c => c != null).ToArray();
+	}
+
+	protected static void Click(Vector2 screen)
+	{
+		Input.SetMouse(screen, true); Frames(1);
+		Input.SetMouse(screen, false); Frames(1);
+	}
+
+	protected static GoogleAnalyticsV4 Analytics() { return GoogleAnalyticsV4.getInstance(); }
+}
