@@ -214,6 +214,16 @@ public static class GameScene
 
 		BuildPickups(templates);
 
+		// A spunge or bomb dragged past the side of the screen is let go.
+		foreach (int side in new[] { -1, 1 })
+		{
+			GameObject wall = Obj(side < 0 ? "DragWallLeft" : "DragWallRight", null, side * 13.8f, 5);
+			var box = Add<BoxCollider2D>(wall);
+			box.isTrigger = true;
+			box.size = new Vector2(0.4f, 30);
+			Add<DragPenetrationTrigger>(wall);
+		}
+
 		// Background, characters, decor.
 		GameObject bgGO = Obj("Background", null, 0, 4);
 		var backgrounds = Add<BackgroundSelection>(bgGO);

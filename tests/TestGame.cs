@@ -27,26 +27,32 @@ public abstract class TestGame : IDisposable
 
 	public virtual void Dispose() { Assert.Empty(Engine.errors); }
 
-	protected static void Frames(int n) { Engine.Run(n); }
+	protected void Frames(int n) { runner.Frames(n); }
 
-	protected static void Seconds(float s) { Engine.Run((int)(s * 60)); }
+	protected void Seconds(float s) { Frames((int)(s * 60)); }
 
 	protected static T Find<T>(string path) { return GameObject.Find(path).GetComponent<T>(); }
 
-	protected static void Press(string path) { Find<Button>(path).onClick.Invoke(); Frames(1); }
+	protected void Press(string path) { Find<Button>(path).onClick.Invoke(); Frames(1); }
 
-	protected static void Play() { Press("Canvas/HUD/StartScreen/PlayButton"); }
+	protected void Play() { Press("Canvas/HUD/StartScreen/PlayButton"); }
 
 	protected static string Text(string path) { return Find<Text>("Canvas/HUD/" + path).text; }
 
 	protected static Vector2 ScreenOf(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
 
+	protected void Until(Func<bool> done, float seconds = 20)
+	{
+		for (int i = 0; i < seconds * 60 && !done(); i++) Frames(1);
+		Assert.True(done());
+	}
+
 	/// <summary>Plays until the first wave runs.</summary>
-	protected static void PlayToWave()
+	protected void PlayToWave()
 	{
 		Play();
-		for (int i = 0; i < 600 && !WaveManager.instance.waveActive; i++) Frames(1);
-		Assert.True(WaveManager.instance.waveActive);
+		Until(() => WaveManager.instance.waveActive, 10);
+		Frames(1);
 	}
 
 	protected static T[] Live<T>() where T : Component
@@ -54,7 +60,7 @@ public abstract class TestGame : IDisposable
 		return Engine.AllObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>()).Where(c => c != null).ToArray();
 	}
 
-	protected static void Click(Vector2 screen)
+	protected void Click(Vector2 screen)
 	{
 		Input.SetMouse(screen, true); Frames(1);
 		Input.SetMouse(screen, false); Frames(1);
