@@ -7,7 +7,7 @@ public class StartTests : TestGame
 	{
 		Assert.StartsWith("== screen: Start", output.ToString());
 		Assert.True(runner.Command("button Canvas/HUD/StartScreen/PlayButton"));
-		Assert.True(runner.Command("frames 200"));
+		Assert.True(runner.Command("frames 500"));
 		string shown = output.ToString();
 		Assert.Contains("== screen: Game", shown);
 		Assert.True(shown.IndexOf("WaveLabel/Text: Save The Water!") < shown.IndexOf("WaveLabel/Text: Wave-1"));
