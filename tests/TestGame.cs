@@ -19,10 +19,17 @@ public abstract class TestGame : IDisposable
 	{
 		if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
 		AndroidStubs.PlayStore.billing.Clear();
-		GameData.ResetData();
-		GameData.ResetScore();
+		NewProcess();
 		runner = new GameRunner(output);
 		runner.Start(DataPath);
+	}
+
+	/// <summary>The statics a new process starts with, where nothing else resets them.</summary>
+	protected static void NewProcess()
+	{
+		GameData.ResetData();
+		GameData.ResetScore();
+		typeof(GameData).GetField("charactersIAP", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0);
 	}
 
 	public virtual void Dispose() { Assert.Empty(Engine.errors); }

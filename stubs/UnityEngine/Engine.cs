@@ -28,6 +28,7 @@ namespace UnityEngine
 		/// <summary>Clears everything: a new process, for the start and for each test.</summary>
 		public static void Reset()
 		{
+			foreach (var go in objects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
 			objects.Clear(); pending.Clear(); errors.Clear(); coroutines.Clear(); timers.Clear(); destroyQueue.Clear();
 			scenes.Clear(); levelToLoad = null; building = false;
 			Time.Reset(); Input.Reset(); PlayerPrefs.DeleteAll(); Camera.main = null;
