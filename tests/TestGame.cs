@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -29,8 +30,23 @@ public abstract class TestGame : IDisposable
 	{
 		GameData.ResetData();
 		GameData.ResetScore();
-		typeof(GameData).GetField("charactersIAP", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0);
+		GameData.scoreMultiplier = 1;
+		Set(typeof(GameData), "charactersIAP", 0);
+		Set(typeof(GameManager), "gamesUntilAd", 0);
+		Set(typeof(Global), "deferredTransactions", null);
+		Set(typeof(Global), "_signInDialogAllowed", false);
+		Set(typeof(AdMediation), "supersonicVideoIniting", false);
+		Set(typeof(AdMediation), "supersonicVideoInitSucceeded", false);
+		Set(typeof(AdMediation), "supersonicRetryInit", true);
+		Set(typeof(AdMediation), "supersonicInitFailReported", false);
+		Set(typeof(InterstitialAd), "interstitial", null);
+		Set(typeof(InterstitialAd), "adShowing", false);
+		Set(typeof(InterstitialAd), "canShowAd", true);
+		((System.Collections.IDictionary)typeof(Achievements).GetField("progress", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+		GooglePlayGames.PlayGamesPlatform.Instance.achievements.Clear();
 	}
+
+	static void Set(Type type, string field, object value) { type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value); }
 
 	public virtual void Dispose() { Assert.Empty(Engine.errors); }
 

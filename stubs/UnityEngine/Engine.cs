@@ -23,7 +23,7 @@ namespace UnityEngine
 		static string levelToLoad;
 		static Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
 
-		class Timer { public float at; public bool unscaled; public Action action; }
+		class Timer { public float at; public int frame; public bool unscaled; public Action action; }
 
 		/// <summary>Clears everything: a new process, for the start and for each test.</summary>
 		public static void Reset()
@@ -210,7 +210,7 @@ namespace UnityEngine
 		/// <summary>Runs an action after a delay in scaled (or unscaled) time, at the earliest next frame.</summary>
 		public static void After(float delay, bool unscaled, Action action)
 		{
-			timers.Add(new Timer { at = (unscaled ? Time.unscaledTime : Time.time) + delay, unscaled = unscaled, action = action });
+			timers.Add(new Timer { at = (unscaled ? Time.unscaledTime : Time.time) + delay, frame = Time.frameCount, unscaled = unscaled, action = action });
 		}
 
 		/// <summary>Queues a call for the next frame, as Java-side callbacks reach the main thread.</summary>
@@ -220,14 +220,11 @@ namespace UnityEngine
 		{
 			foreach (var t in timers.ToArray())
 			{
-				if ((t.unscaled ? Time.unscaledTime : Time.time) < t.at) continue;
+				if ((t.unscaled ? Time.unscaledTime : Time.time) < t.at || t.frame == Time.frameCount) continue;
 				timers.Remove(t);
 				Guard(t.action);
 			}
 		}
-
-		/// <summary>Runs the posted calls and any due timers without advancing a frame.</summary>
-		public static void RunPending() { RunTimers(); }
 
 		// ---- frames ----
 
