@@ -175,6 +175,7 @@ public static class Program
 		{
 			if (!runner.Command(line)) break;
 		}
+		Console.Out.WriteLine("play store: " + AndroidStubs.PlayStore.billing.requests + " billing calls, " + AndroidStubs.PlayStore.licensing.checks + " licence checks");
 		Console.Out.WriteLine("errors: " + Engine.errors.Count);
 		return 0;
 	}

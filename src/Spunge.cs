@@ -100,12 +100,7 @@ public class Spunge : MonoBehaviour {
 		if (state == SpungeState.Soaking) {
 			xForm.position = new Vector3(pos.x, surface, pos.z);
 
-			float take = Mathf.Min(soakRate * Time.deltaTime, Mathf.Min(maxCapacity - capacity, WaterVolume.remainingWater));
-			if (take > 0) {
-				capacity += take;
-				WaterVolume.potentialWaterCount += take;
-				WaterVolume.instance.LoseWater(take, 0);
-			}
+			capacity += WaterVolume.instance.TakeWater(Mathf.Min(soakRate * Time.deltaTime, maxCapacity - capacity));
 
 			if (capacity >= maxCapacity || WaterVolume.waterEmpty) {
 				Escape();
@@ -181,9 +176,7 @@ public class Spunge : MonoBehaviour {
 		AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.SplashLarge, xForm.position);
 
 		if (capacity > 0) {
-			WaterVolume.potentialWaterCount -= capacity;
-			GameScreen.DisplayWaterChange("+" + ((int)capacity).ToString());
-			WaterVolume.instance.ReturnWater(capacity, capacity);
+			WaterVolume.instance.ReturnHeldWater(capacity);
 			capacity = 0;
 		}
 

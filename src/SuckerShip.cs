@@ -88,12 +88,7 @@ public class SuckerShip : MonoBehaviour {
 		}
 
 		if (pipeOut) {
-			float take = Mathf.Min(suckRate * Time.deltaTime, Mathf.Min(maxWater - water, WaterVolume.remainingWater));
-			if (take > 0) {
-				water += take;
-				WaterVolume.potentialWaterCount += take;
-				WaterVolume.instance.LoseWater(take, 0);
-			}
+			water += WaterVolume.instance.TakeWater(Mathf.Min(suckRate * Time.deltaTime, maxWater - water));
 
 			if (water >= maxWater || WaterVolume.waterEmpty) {
 				pipeOut = false;
@@ -150,9 +145,7 @@ public class SuckerShip : MonoBehaviour {
 		AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.Explode, xForm.position);
 
 		if (water > 0) {
-			WaterVolume.potentialWaterCount -= water;
-			GameScreen.DisplayWaterChange("+" + ((int)water).ToString());
-			WaterVolume.instance.ReturnWater(water, water);
+			WaterVolume.instance.ReturnHeldWater(water);
 			water = 0;
 		}
 

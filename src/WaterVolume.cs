@@ -43,6 +43,28 @@ public class WaterVolume : MonoBehaviour {
 	}
 
 	/// <summary>
+	/// Takes up to amount from the pool into a spunge or ship, pending while it is held. Returns
+	/// what was taken.
+	/// </summary>
+	public float TakeWater(float amount) {
+		float take = Mathf.Min(amount, remainingWater);
+		if (take > 0.0f) {
+			potentialWaterCount += take;
+			LoseWater(take, 0.0f);
+		}
+		return take;
+	}
+
+	/// <summary>
+	/// Water a killed spunge or ship held is no longer pending: it is shown and sent back.
+	/// </summary>
+	public void ReturnHeldWater(float held) {
+		potentialWaterCount -= held;
+		GameScreen.DisplayWaterChange("+" + ((int)held).ToString());
+		ReturnWater(held, held);
+	}
+
+	/// <summary>
 	/// Sends amount back; it lands after returnTime, at most filling the pool.
 	/// </summary>
 	public void ReturnWater(float amount, float splash) {
