@@ -258,7 +258,7 @@ public static class GameScene
 
 		// Start screen: play shows the game screen and starts the game.
 		Transform start = UI("StartScreen", hud, false).transform;
-		Label("Title", start, "Spunge Attack");
+		Label("Title", start, "Guard the Pool");
 		var play = Press("PlayButton", start, "Play");
 		play.onClick.AddListener(() =>
 		{
