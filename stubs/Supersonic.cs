@@ -10,14 +10,12 @@ public class SupersonicError
 	int code; string description;
 	public SupersonicError(int code, string description) { this.code = code; this.description = description; }
 	public int getCode() { return code; }
-	public string getDescription() { return description; }
 }
 
 public class SupersonicPlacement
 {
 	string name, rewardName; int rewardAmount;
 	public SupersonicPlacement(string name, string rewardName, int rewardAmount) { this.name = name; this.rewardName = rewardName; this.rewardAmount = rewardAmount; }
-	public string getPlacementName() { return name; }
 	public string getRewardName() { return rewardName; }
 	public int getRewardAmount() { return rewardAmount; }
 }

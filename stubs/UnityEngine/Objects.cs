@@ -121,7 +121,6 @@ namespace UnityEngine
 			return Engine.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
 
-		public static GameObject FindWithTag(string tag) { return Engine.AllObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
 	}
 
 	public class Component : Object
@@ -157,8 +156,6 @@ namespace UnityEngine
 	{
 		[NonSerialized] internal bool awoken, started, enabledCalled;
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
-		public void Invoke(string method, float delay) { Engine.After(delay, false, () => { if (this) Engine.Invoke(this, method, null); }); }
 	}
 
 	public sealed class Coroutine
@@ -178,7 +175,7 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		[NonSerialized] internal Transform parentT;
 		[NonSerialized] internal List<Transform> children = new List<Transform>();
@@ -206,9 +203,7 @@ namespace UnityEngine
 		}
 
 		public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
-		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int i) { return children[i]; }
-		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
 		public Vector3 lossyScale { get { return parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale); } }
 
@@ -237,7 +232,6 @@ namespace UnityEngine
 		}
 
 		public void Rotate(float x, float y, float z) { localRotation = localRotation * Quaternion.Euler(x, y, z); }
-		public void Translate(Vector3 d) { position += d; }
 
 		public Transform Find(string path)
 		{

@@ -112,7 +112,6 @@ namespace UnityEngine
 		public AudioClip clip;
 		public float pitch = 1;
 		public bool loop;
-		public float volume = 1;
 		[NonSerialized] float startedAt = -1;
 		[NonSerialized] float offset;
 		[NonSerialized] public AudioClip lastOneShot;

@@ -163,15 +163,12 @@ namespace UnityEngine
 		public static void SetInt(string key, int v) { prefs[key] = v; }
 		public static string GetString(string key, string def = "") { object v; return prefs.TryGetValue(key, out v) && v is string ? (string)v : def; }
 		public static void SetString(string key, string v) { prefs[key] = v; }
-		public static void Save() { }
 	}
 
 	public static class Debug
 	{
 		public static Action<string> logger = s => Console.Error.WriteLine(s);
 		public static void Log(object message) { logger(Convert.ToString(message)); }
-		public static void LogWarning(object message) { logger("warning: " + message); }
-		public static void LogError(object message) { logger("error: " + message); }
 		public static void LogException(Exception e) { logger("exception: " + e); }
 		public static void Assert(bool condition) { }
 	}
