@@ -12,7 +12,7 @@ using UnityEngine.UI;
 public class GameRunner
 {
 	readonly TextWriter output;
-	readonly Dictionary<string, string> shownTexts = new Dictionary<string, string>();
+	readonly Dictionary<Text, string> shownTexts = new Dictionary<Text, string>();
 	HUDManager.Screen shownScreen = HUDManager.Screen.None;
 
 	public GameRunner(TextWriter output) { this.output = output; }
@@ -64,10 +64,10 @@ public class GameRunner
 		{
 			var text = go.GetComponent<Text>();
 			if (text == null || !text.enabled || string.IsNullOrEmpty(text.text)) continue;
-			string path = PathOf(go.transform), last;
-			if (shownTexts.TryGetValue(path, out last) && last == text.text) continue;
-			shownTexts[path] = text.text;
-			output.WriteLine(path + ": " + text.text.Replace("\n", " "));
+			string last;
+			if (shownTexts.TryGetValue(text, out last) && last == text.text) continue;
+			shownTexts[text] = text.text;
+			output.WriteLine(PathOf(go.transform) + ": " + text.text.Replace("\n", " "));
 		}
 	}
 

@@ -22,7 +22,6 @@ public class BackgroundSelection : MonoBehaviour {
 
 	public void SetBackground(Sprite sprite) {
 		int index = System.Array.IndexOf(backgrounds, sprite);
-		GameData.SetBackground(index);
 		background.sprite = sprite;
 
 		foreach (ParticleSceneColor p in particleColors) {

@@ -64,6 +64,8 @@ public class GameScreen : MonoBehaviour {
 		waterAdRoot = tr.gameObject;
 		waterAdButton = tr.GetChild(0).GetComponent<Button>();
 		waterAdButton.onClick.AddListener(OnWaterAdButtonClicked);
+
+		UpdateLevelInfo();
 	}
 
 	void OnDestroy() {
@@ -194,6 +196,7 @@ public class GameScreen : MonoBehaviour {
 		if(lastScore != currentScore) {
 			scoreLabel.text = currentScore.ToString();
 			lastScore = currentScore;
+			UpdateLevelInfo();
 		}
 
 		tokensLabel.text = GameData.playerTokens.ToString();

@@ -81,7 +81,7 @@ public partial class Global : MonoBehaviour
         {
             var listener = new LicenseResultListener();
             listener.onVerifyLicense += () => license.Unbind(activity);
-            new LicensingService(binder).checkLicense(new System.Random().NextInt64(), activity.Call<string>("getPackageName"), listener);
+            new LicensingService(binder).checkLicense(UnityEngine.Random.Range(int.MinValue, int.MaxValue), activity.Call<string>("getPackageName"), listener);
         };
         license.Bind(activity, LicensingService.DESCRIPTOR, LicensingService.PACKAGE);
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Formats.Asn1;
 using System.IO;
-using System.Text.Json;
+using MiniJSON;
 
 /// <summary>
 /// In-app purchase receipts. LoadReceiptFile reads an App Store receipt: a PKCS #7 container whose
@@ -21,7 +21,7 @@ public static class IAP
 
 		public string ToJson()
 		{
-			return JsonSerializer.Serialize(new Dictionary<string, object> { { "product_id", product_id }, { "quantity", quantity } });
+			return Json.Serialize(new Dictionary<string, object> { { "product_id", product_id }, { "quantity", quantity } });
 		}
 	}
 

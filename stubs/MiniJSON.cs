@@ -15,6 +15,11 @@ namespace MiniJSON
 			catch (JsonException) { return null; }
 		}
 
+		public static string Serialize(object obj)
+		{
+			return JsonSerializer.Serialize(obj);
+		}
+
 		static object Convert(JsonElement e)
 		{
 			switch (e.ValueKind)

@@ -258,6 +258,13 @@ public class PlayerTests : TestGame
 		Press("Canvas/HUD/CharacterScreen/PreviousButton");
 		Press("Canvas/HUD/CharacterScreen/PreviousButton");
 		Assert.Equal(GameData.DEFAULT_CHARACTER - 1, selection.GetCurrent());
+
+		// Browsing saves nothing: a new launch shows the saved character with its own background.
+		Application.Quit();
+		NewProcess();
+		runner.Start(DataPath);
+		selection = CharacterSelection.instance;
+		Assert.Same(selection.chars[selection.GetCurrent()].background, BackgroundSelection.instance.background.sprite);
 	}
 
 	[Fact]

@@ -33,6 +33,7 @@ public abstract class TestGame : IDisposable
 		GameData.scoreMultiplier = 1;
 		Set(typeof(GameData), "charactersIAP", 0);
 		Set(typeof(GameManager), "gamesUntilAd", 0);
+		Set(typeof(GameManager), "gameLoaded", false);
 		Set(typeof(Global), "deferredTransactions", null);
 		Set(typeof(Global), "_signInDialogAllowed", false);
 		Set(typeof(AdMediation), "supersonicVideoIniting", false);

@@ -64,6 +64,26 @@ public class WaterTests : TestGame
 	}
 
 	[Fact]
+	public void RankAndXpShowWhenTheGameScreenComesAndAsPointsAreWon()
+	{
+		GameData.playerXP = 95;
+		PlayToWave();
+		Assert.Equal("95 / 100", Text("GameScreen/XP"));
+		SpawnSpunge().Damage();
+		Frames(1);
+		Assert.Equal("rank - 2", Text("GameScreen/Level"));
+		Assert.Equal("5 / 150", Text("GameScreen/XP"));
+
+		Input.PressKey(KeyCode.Escape);
+		Frames(1);
+		Press("Canvas/HUD/PausedScreen/RestartButton");
+		Until(() => !GameManager.gameStarted, 2);
+		Frames(2);
+		PlayToWave();
+		Assert.Equal("5 / 150", Text("GameScreen/XP"));
+	}
+
+	[Fact]
 	public void ASuckerShipSucksWhileItsPipeIsOutAndLeavesWithTheWater()
 	{
 		PlayToWave();
