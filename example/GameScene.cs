@@ -410,7 +410,7 @@ public static class GameScene
 		GameObject bomb = Obj("Bomb", templates);
 		bomb.tag = "Bomb";
 		Collider<CircleCollider2D>(bomb, SPUNGE_LAYER, "Bomb").radius = 0.5f;
-		Body(bomb);
+		Body(bomb, 1, 0.5f);
 		Anim(bomb);
 		var b = Add<Bomb>(bomb);
 		b.mySource = Add<AudioSource>(bomb);
@@ -418,6 +418,7 @@ public static class GameScene
 		b.lightSprite = Sprite(Obj("Light", bomb.transform), "bomblight", 0.3f, 0.3f);
 		Add<TrailRenderer>(Obj("Trail", bomb.transform));
 		Add<PhysicsSplasher>(bomb).fakeVelocity = new Vector2(0, -10);
+		Add<Bouyancy>(bomb).bouyancyRate = 60;
 		waves.bombSpawner = Spawner("BombSpawner", t, new[] { bomb }, Settings(new[] { 1, 1, 1, 2, 2 }, new[] { 1f, 2, 2, 3, 3 }, 8, 9.5f), 6, sides("BombSpawn"));
 
 		waves.spungeShipSpawner_A = Spawner("SpungeShipSpawner_A", t, new[] { hotAir }, Settings(new[] { 1 }, new[] { 4f }, 0.2f, 0.5f), 15, null, true);

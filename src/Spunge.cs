@@ -112,6 +112,7 @@ public class Spunge : MonoBehaviour {
 		state = SpungeState.Escape;
 		rBody.isKinematic = false;
 		rBody.gravityScale = 0;
+		rBody.drag = 0.0f;
 		rBody.velocity = new Vector2((xForm.position.x < 0 ? -0.5f : 0.5f) * escapeSpeed, escapeSpeed);
 	}
 

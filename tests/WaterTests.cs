@@ -250,4 +250,24 @@ public class WaterTests : TestGame
 		Assert.Equal(0, WaveManager.instance.bombSpawner.activeObjects);
 		Assert.Equal(100, WaterVolume.remainingWater);
 	}
+
+	[Fact]
+	public void ABombLeftAloneFloatsInThePoolUntilItExplodes()
+	{
+		PlayToWave();
+		var spunge = SpawnSpunge();
+		Until(() => spunge.state == Spunge.SpungeState.Soaking);
+		WaveManager.instance.bombSpawner.SpawnImmediate(0);
+		Frames(3);
+		var bomb = Live<Bomb>().Single();
+		Until(() => bomb.dead || !bomb.gameObject.activeSelf, 10);
+
+		Assert.True(bomb.dead);
+		Assert.Equal(0, GameData.GetScore());
+		int lost = -int.Parse(Text("GameScreen/WaterChange/Text"));
+		Assert.InRange(100 - WaterVolume.remainingWater - WaterVolume.potentialWaterCount, lost, lost + 1);
+
+		// The blast leaves the spunge free to escape once it is full.
+		Until(() => !spunge.gameObject.activeSelf);
+	}
 }
