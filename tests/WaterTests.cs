@@ -21,6 +21,13 @@ public class WaterTests : TestGame
 		return Live<Spunge>().Single();
 	}
 
+	Bomb SpawnBomb()
+	{
+		WaveManager.instance.bombSpawner.SpawnImmediate(0);
+		Frames(3);
+		return Live<Bomb>().Single();
+	}
+
 	[Fact]
 	public void ASpungeSoaksWaterThenEscapesWithIt()
 	{
@@ -126,9 +133,7 @@ public class WaterTests : TestGame
 	public void AnExplodingBombTakesLessWaterTheHigherItIs()
 	{
 		PlayToWave();
-		WaveManager.instance.bombSpawner.SpawnImmediate(0);
-		Frames(3);
-		var bomb = Live<Bomb>().Single();
+		var bomb = SpawnBomb();
 		bomb.rBody.isKinematic = true;
 		bomb.rBody.velocity = Vector2.zero;
 		bomb.xForm.position = new Vector3(0, 6.5f, 0);
@@ -236,9 +241,7 @@ public class WaterTests : TestGame
 	public void ABombThatLeavesTheScreenIsDefusedForPoints()
 	{
 		PlayToWave();
-		WaveManager.instance.bombSpawner.SpawnImmediate(0);
-		Frames(3);
-		var bomb = Live<Bomb>().Single();
+		var bomb = SpawnBomb();
 		bomb.rBody.isKinematic = true;
 		bomb.xForm.position = new Vector3(0, 5, 0);
 		Frames(2);
@@ -257,9 +260,7 @@ public class WaterTests : TestGame
 		PlayToWave();
 		var spunge = SpawnSpunge();
 		Until(() => spunge.state == Spunge.SpungeState.Soaking);
-		WaveManager.instance.bombSpawner.SpawnImmediate(0);
-		Frames(3);
-		var bomb = Live<Bomb>().Single();
+		var bomb = SpawnBomb();
 		Until(() => bomb.dead || !bomb.gameObject.activeSelf, 10);
 
 		Assert.True(bomb.dead);
