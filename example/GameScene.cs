@@ -142,6 +142,8 @@ public static class GameScene
 
 		Add<WaterVolume>(Obj("WaterVolume", null, 0, -1.5f));
 		Add<Water>(Obj("Water"));
+		// The pool's floor holds a bomb in view while its collider is on; an exploded bomb sinks through.
+		Add<BoxCollider2D>(Obj("PoolFloor", null, 0, -5.75f)).size = new Vector2(27.2f, 4);
 		Add<TimeScaleController>(Obj("TimeScaleController"));
 
 		GameObject audioGO = Obj("AudioManager");
@@ -418,7 +420,6 @@ public static class GameScene
 		b.lightSprite = Sprite(Obj("Light", bomb.transform), "bomblight", 0.3f, 0.3f);
 		Add<TrailRenderer>(Obj("Trail", bomb.transform));
 		Add<PhysicsSplasher>(bomb).fakeVelocity = new Vector2(0, -10);
-		Add<Bouyancy>(bomb).bouyancyRate = 60;
 		waves.bombSpawner = Spawner("BombSpawner", t, new[] { bomb }, Settings(new[] { 1, 1, 1, 2, 2 }, new[] { 1f, 2, 2, 3, 3 }, 8, 9.5f), 6, sides("BombSpawn"));
 
 		waves.spungeShipSpawner_A = Spawner("SpungeShipSpawner_A", t, new[] { hotAir }, Settings(new[] { 1 }, new[] { 4f }, 0.2f, 0.5f), 15, null, true);

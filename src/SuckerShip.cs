@@ -60,6 +60,7 @@ public class SuckerShip : MonoBehaviour {
 		leaving = false;
 		arrived = false;
 		rBody.isKinematic = true;
+		GetComponent<Collider2D>().enabled = true;
 		rBody.velocity = Vector2.zero;
 		xForm.rotation = Quaternion.identity;
 		targetX = Random.Range(-8.0f, 8.0f);
@@ -152,7 +153,8 @@ public class SuckerShip : MonoBehaviour {
 		// A shot-down ship leaves a crate behind.
 		PickupSpawner.instance.DropCrate(xForm.position);
 
-		// The wreck falls out of the sky.
+		// The wreck falls out of the sky, through the pool's floor.
+		GetComponent<Collider2D>().enabled = false;
 		rBody.isKinematic = false;
 		rBody.angularVelocity = Random.Range(-150f, 150f);
 	}

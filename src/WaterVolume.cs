@@ -31,11 +31,19 @@ public class WaterVolume : MonoBehaviour {
 	}
 
 	/// <summary>
+	/// Water moves in whole steps of 1/65536 percent: below 128 percent the float sums of what is
+	/// pending and of what each spunge or ship holds are then exact, and come back to exactly 0.
+	/// </summary>
+	static float Steps(float amount) {
+		return Mathf.Round(amount * 65536.0f) / 65536.0f;
+	}
+
+	/// <summary>
 	/// Takes amount from the pool at once. The surface splashes by splash, the caller's full
 	/// amount.
 	/// </summary>
 	public void LoseWater(float amount, float splash) {
-		remainingWater = Mathf.Max(0.0f, remainingWater - amount);
+		remainingWater = Mathf.Max(0.0f, Steps(remainingWater - amount));
 		waterEmpty = remainingWater <= 0.0f;
 		if (splash > 0.0f && Water.instance) {
 			Water.instance.Splash(transform.position.x, -splash * 0.05f);
@@ -47,7 +55,7 @@ public class WaterVolume : MonoBehaviour {
 	/// what was taken.
 	/// </summary>
 	public float TakeWater(float amount) {
-		float take = Mathf.Min(amount, remainingWater);
+		float take = Mathf.Min(Steps(amount), remainingWater);
 		if (take > 0.0f) {
 			potentialWaterCount += take;
 			LoseWater(take, 0.0f);
@@ -74,7 +82,7 @@ public class WaterVolume : MonoBehaviour {
 
 	IEnumerator Return(float amount, float splash) {
 		yield return new WaitForSeconds(returnTime);
-		remainingWater = Mathf.Min(100.0f, remainingWater + amount);
+		remainingWater = Mathf.Min(100.0f, Steps(remainingWater + amount));
 		waterEmpty = remainingWater <= 0.0f;
 		returning--;
 		if (splash > 0.0f && Water.instance) {

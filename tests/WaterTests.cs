@@ -115,6 +115,7 @@ public class WaterTests : TestGame
 		SuckerShipSpawner.instance.maxActiveShips = 1;
 		SuckerShipSpawner.instance.spawnDelay = 0.1f;
 		Until(() => SuckerShipSpawner.instance.activeShips == 1);
+		SuckerShipSpawner.instance.maxActiveShips = 0;
 		var ship = Live<SuckerShip>().Single();
 		Until(() => ship.water >= 2);
 		float held = ship.water;
@@ -127,6 +128,9 @@ public class WaterTests : TestGame
 		Assert.Single(Live<CratePickup>());
 		GameData.ApplyAchievements();
 		Assert.Equal(4, GooglePlayGames.PlayGamesPlatform.Instance.achievements[AchievementId.suckerbronze], 3);
+
+		// The wreck falls through the pool's floor and out of play.
+		Until(() => SuckerShipSpawner.instance.activeShips == 0);
 	}
 
 	[Fact]
@@ -182,6 +186,18 @@ public class WaterTests : TestGame
 		Assert.True(GameData.GetFlag(GameData.GameFlag.FirstGamePlayed));
 		Assert.Equal(GameObject.Find("GameManager").GetComponent<GameManager>().endSound, GameObject.Find("GameManager").GetComponent<AudioSource>().clip);
 		Assert.Contains("event,Game,GameOver,Wave_01,0", Analytics().hits);
+	}
+
+	[Fact]
+	public void SpungesSoakingTogetherLeaveNothingPendingAndTheGameEnds()
+	{
+		PlayToWave();
+		WaterVolume.instance.LoseWater(96, 0);
+		for (int i = 0; i < 3; i++) WaveManager.instance.spungeSpawner_A.SpawnImmediate(i % 2);
+		Until(() => Live<Spunge>().Length == 3 && Live<Spunge>().All(s => s.state == Spunge.SpungeState.Soaking));
+		Until(() => Live<Spunge>().Length == 0);
+		Assert.Equal(0.0f, WaterVolume.potentialWaterCount);
+		Until(() => GameManager.gameOver, 3);
 	}
 
 	[Fact]
@@ -268,7 +284,8 @@ public class WaterTests : TestGame
 		int lost = -int.Parse(Text("GameScreen/WaterChange/Text"));
 		Assert.InRange(100 - WaterVolume.remainingWater - WaterVolume.potentialWaterCount, lost, lost + 1);
 
-		// The blast leaves the spunge free to escape once it is full.
+		// The exploded bomb sinks out of play; the blast leaves the spunge free to escape once it is full.
+		Until(() => WaveManager.instance.bombSpawner.activeObjects == 0);
 		Until(() => !spunge.gameObject.activeSelf);
 	}
 }

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's 2D physics, plain: Rigidbody2D integrates velocity, forces,
 // gravity, drag and spin (kinematic bodies don't move by themselves); colliders are boxes, circles
 // and polygons by their bounds; point and circle queries with layer masks; OnTriggerEnter2D when a
-// trigger starts to overlap another collider. No collision response.
+// trigger starts to overlap another collider. The only collision response: a moving body's live
+// collider is held out of solid colliders that have no body, such as a floor.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -135,10 +136,25 @@ namespace UnityEngine
 
 		internal static void Step(float dt)
 		{
-			foreach (var rb in Engine.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody2D>()).ToList())
+			var bodies = Engine.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody2D>()).ToList();
+			foreach (var rb in bodies)
 				if (!rb.destroyed) rb.Integrate(dt);
 
+			// A moving body's live collider is pushed out of a solid collider that has no body (a floor),
+			// along the shorter way, and stops moving into it.
 			var cols = Colliders(-1);
+			var solids = cols.Where(c => !c.isTrigger && c.gameObject.GetComponent<Rigidbody2D>() == null).ToList();
+			foreach (var rb in bodies.Where(b => !b.destroyed && !b.isKinematic))
+				foreach (var c in rb.gameObject.components.OfType<Collider2D>().Where(k => k.Live && !k.isTrigger))
+					foreach (var s in solids.Where(s => c.Overlaps(s)))
+					{
+						Vector2 d = c.Center - s.Center, depth = c.Half + s.Half - new Vector2(Math.Abs(d.x), Math.Abs(d.y));
+						Vector2 push = depth.x < depth.y ? new Vector2(Math.Sign(d.x) * depth.x, 0) : new Vector2(0, Math.Sign(d.y) * depth.y);
+						rb.transform.position += (Vector3)push;
+						if (push.x * rb.velocity.x < 0) rb.velocity.x = 0;
+						if (push.y * rb.velocity.y < 0) rb.velocity.y = 0;
+					}
+
 			var triggers = cols.Where(c => c.isTrigger).ToList();
 			var now = new HashSet<long>();
 			foreach (var t in triggers)
