@@ -28,6 +28,16 @@ public class WaterTests : TestGame
 		return Live<Bomb>().Single();
 	}
 
+	/// <summary>One sucker ship comes, and no other after it.</summary>
+	SuckerShip SpawnSuckerShip()
+	{
+		SuckerShipSpawner.instance.maxActiveShips = 1;
+		SuckerShipSpawner.instance.spawnDelay = 0.1f;
+		Until(() => SuckerShipSpawner.instance.activeShips == 1);
+		SuckerShipSpawner.instance.maxActiveShips = 0;
+		return Live<SuckerShip>().Single();
+	}
+
 	[Fact]
 	public void ASpungeSoaksWaterThenEscapesWithIt()
 	{
@@ -94,11 +104,7 @@ public class WaterTests : TestGame
 	public void ASuckerShipSucksWhileItsPipeIsOutAndLeavesWithTheWater()
 	{
 		PlayToWave();
-		SuckerShipSpawner.instance.maxActiveShips = 1;
-		SuckerShipSpawner.instance.spawnDelay = 0.1f;
-		Until(() => SuckerShipSpawner.instance.activeShips == 1);
-		SuckerShipSpawner.instance.maxActiveShips = 0;
-		var ship = Live<SuckerShip>().Single();
+		var ship = SpawnSuckerShip();
 		Until(() => ship.water > 0);
 		Assert.True(WaterVolume.remainingWater < 100);
 
@@ -112,11 +118,7 @@ public class WaterTests : TestGame
 	public void AShotDownSuckerShipReturnsItsWaterAndDropsACrate()
 	{
 		PlayToWave();
-		SuckerShipSpawner.instance.maxActiveShips = 1;
-		SuckerShipSpawner.instance.spawnDelay = 0.1f;
-		Until(() => SuckerShipSpawner.instance.activeShips == 1);
-		SuckerShipSpawner.instance.maxActiveShips = 0;
-		var ship = Live<SuckerShip>().Single();
+		var ship = SpawnSuckerShip();
 		Until(() => ship.water >= 2);
 		float held = ship.water;
 		for (int i = 0; i < ship.hitpoints + 5; i++) ship.Damage();
