@@ -171,10 +171,9 @@ public static class Program
 		var runner = new GameRunner(Console.Out);
 		runner.Start(data);
 		string line;
-		while ((line = input.ReadLine()) != null)
-		{
-			if (!runner.Command(line)) break;
-		}
+		bool running = true;
+		while (running && (line = input.ReadLine()) != null) running = runner.Command(line);
+		if (running) Application.Quit(); // the end of the input closes the game as `quit` does
 		Console.Out.WriteLine("play store: " + AndroidStubs.PlayStore.billing.requests + " billing calls, " + AndroidStubs.PlayStore.licensing.checks + " licence checks");
 		Console.Out.WriteLine("errors: " + Engine.errors.Count);
 		return 0;

@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 public class StartTests : TestGame
@@ -27,5 +28,14 @@ public class StartTests : TestGame
 		Assert.Contains("error: bad number: many in: frames many", shown);
 		Assert.Contains("error: missing arguments in: click 10", shown);
 		Assert.Contains("error: no active button Canvas/Nowhere", shown);
+	}
+
+	[Fact]
+	public void TheEndOfTheInputQuitsAndSavesLikeQuit()
+	{
+		string input = Path.Combine(DataPath, "input.txt");
+		File.WriteAllText(input, "frames 30\nbutton Canvas/HUD/StartScreen/PlayButton\nframes 60\n");
+		Program.Main(new[] { "--data", DataPath, input });
+		Assert.True(File.Exists(Path.Combine(DataPath, "savegame.dat")));
 	}
 }
