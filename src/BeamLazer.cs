@@ -211,7 +211,7 @@ public class BeamLazer : MonoBehaviour {
 
         beamSmoke.Play();
       }
-      else if (beamOn) {
+      else if (beamOn && Input.GetTouch(0).phase != TouchPhase.Ended) {
         GameManager.instance.lastTouchTime = Time.time;
         GameManager.instance.lastTouchPos = Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position);
         GameManager.instance.lastTouchPos.z = 0;
@@ -230,6 +230,7 @@ public class BeamLazer : MonoBehaviour {
       // Recoil fires only when a damage tick is due, so it follows beamDamageRate.
       if (nextBeamDamage < Time.unscaledTime) {
         FiringRecoil.instance.AddForce();
+        nextBeamDamage = Time.unscaledTime + beamDamageRate;
       }
     }
 

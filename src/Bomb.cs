@@ -223,6 +223,10 @@ public class Bomb : MonoBehaviour {
           }
         }
       }
+      // One that falls out of play before the tip is dismissed restores normal speed too.
+      else if (!GameData.GetBombTipShown() && !TimeScaleController.instance.timescaling) {
+        Time.timeScale = 1.0f;
+      }
 
       deActivated = true;
       myCollider.enabled = false;
@@ -278,9 +282,9 @@ public class Bomb : MonoBehaviour {
     }
 
     // A bomb that never comes on screen within visibleTimeCheckDelay is removed, and counted as
-    // defused.
+    // defused unless it has already exploded.
     if ((Time.time > visibleTimeCheck) && (!becameVisible)) {
-      Deactivate(true);
+      Deactivate(!dead);
     }
 
     if (!becameVisible && bombSprite.isVisible) {

@@ -44,7 +44,7 @@ public class GameData
 	/// </summary>
 	const uint MAGIC_NONCE = 0xD0D0F00D;
 	const ushort VERSION_MAJOR = 0;
-	const ushort VERSION_MINOR = 3;
+	const ushort VERSION_MINOR = 4;
 	static int characterIndex = DEFAULT_CHARACTER;
 	static int backgroundIndex = DEFAULT_CHARACTER;
 	static int charactersUnlocked = (1 << DEFAULT_CHARACTER);
@@ -473,6 +473,9 @@ public class GameData
 		for (int i = 0; i < NUM_KILL_TYPES; ++i)
 			bout.Write(kills[i]);
 
+		bout.Write(playerXP); // since 0.4
+		bout.Write(playerLevel);
+
 		bout.Write(MAGIC_NONCE);
 	}
 
@@ -490,9 +493,9 @@ public class GameData
 		ushort versionMajor = bin.ReadUInt16();
 		ushort versionMinor = bin.ReadUInt16();
 
-		// Minor versions 0 to 3 share one layout, and each newer minor only adds fields, so
+		// Minor versions 0 to 4 share one layout, and each newer minor only adds fields, so
 		// Load_v_0_X can read any of them and skip fields that a given version lacks.
-		if (versionMajor == 0 && versionMinor <= 3)
+		if (versionMajor == 0 && versionMinor <= 4)
 		{
 			return Load_v_0_X(bin, versionMajor, versionMinor);
 		}
@@ -506,7 +509,7 @@ public class GameData
 	static bool Load_v_0_X(BinaryReader bin, ushort versionMajor, ushort versionMinor)
 	{
 		Debug.Assert(versionMajor == 0);
-		Debug.Assert(versionMinor <= 3);
+		Debug.Assert(versionMinor <= 4);
 
 		flags = bin.ReadUInt32();
 		playerTokens = bin.ReadInt32();
@@ -540,6 +543,12 @@ public class GameData
 			waves = bin.ReadInt32();
 			for (int i = 0; i < NUM_KILL_TYPES; ++i)
 				kills[i] = bin.ReadInt32();
+		}
+
+		if (versionMinor >= 4)
+		{
+			playerXP = bin.ReadInt32();
+			playerLevel = bin.ReadInt32();
 		}
 
 		// The trailing nonce must match, or the load counts as failed even after every field was

@@ -16,7 +16,8 @@ public class InterstitialAd {
     private static bool adShowing;
 	
     /// <summary>
-    /// Manual-reset handle set by the ad SDK's close event and polled without blocking by IsClosed.
+    /// Manual-reset handle set by the ad SDK's close event and polled without blocking by IsClosed;
+    /// made once and cleared as each ad is shown.
     /// </summary>
     private static EventWaitHandle adClosed;
 	
@@ -25,7 +26,7 @@ public class InterstitialAd {
 	public static void LoadAd() {
 		
 		if (interstitial == null) {
-			adClosed = new EventWaitHandle(false, EventResetMode.ManualReset);
+			if (adClosed == null) adClosed = new EventWaitHandle(false, EventResetMode.ManualReset);
 			interstitial = new GoogleMobileAds.Api.InterstitialAd(adUnitId);
 			interstitial.AdFailedToLoad += OnAdFailedToLoad;
 			interstitial.AdClosed += OnAdClosed;
@@ -93,6 +94,7 @@ public class InterstitialAd {
 
 			adShowing = true;
 			
+			adClosed.Reset();
 			interstitial.Show();
 			
 			return true;

@@ -91,9 +91,9 @@ public class ObjectSpawner : MonoBehaviour
 	{
 		spawning = true;
 
-		// Holds the cycle while the active count sits exactly at the cap; activeObjects must be
+		// Holds the cycle while the active count is at or over the cap; activeObjects must be
 		// lowered elsewhere when objects leave play.
-		while (activeObjects == maxActiveObjects) {
+		while (activeObjects >= maxActiveObjects) {
 			yield return 0;
 		}
 

@@ -61,7 +61,7 @@ public static class Persist {
 
         try
         {
-            using (var output = File.OpenWrite(filePath))
+            using (var output = File.Create(filePath))
             {
                 if (encrypted)
                 {

@@ -93,7 +93,7 @@ public class Pickup : MonoBehaviour
 
     void FixedUpdate()
     {
-        if (GameManager.gameOver || !bouyant)
+        if (GameManager.gameOver)
         {
             return;
         }
@@ -113,7 +113,7 @@ public class Pickup : MonoBehaviour
             gameObject.SetActive(false);
         }
 
-        if (canUse)
+        if (canUse && bouyant)
         {
             Vector2 yInfo = Water.instance.GetYInfo(xForm.position);
 

@@ -118,6 +118,10 @@ public class PickupSpawner : MonoBehaviour
         // Capacity check uses activeCrates, which CratePickup lowers when a crate breaks.
         if (activeCrates < cratePoolSize)
         {
+            // Skips crates still in play, so a crate that broke out of ring order is the one reused.
+            for (int i = 0; i < crates.Length && crates[crateIndex].activeSelf; i++)
+                crateIndex = (crateIndex + 1) % crates.Length;
+
             crates[crateIndex].transform.position = position;
             crates[crateIndex].gameObject.SetActive(true);
             activeCrates++;

@@ -106,6 +106,16 @@ public class PlayerTests : TestGame
 		Shots(ScreenOf(aim), 40);
 		Assert.False(crate.gameObject.activeSelf);
 		Assert.Equal(2, Live<Pickup>().Count());
+
+		// With the pool full, a crate that breaks out of ring order is the one the next drop reuses.
+		var spawner = PickupSpawner.instance;
+		Until(() => Live<Projectile>().Length == 0, 3);
+		for (int i = 0; i < spawner.cratePoolSize; i++) spawner.DropCrate(new Vector3(2 * i - 4, 3, 0));
+		Frames(1);
+		spawner.crates[4].GetComponent<CratePickup>().BreakOpen();
+		spawner.DropCrate(new Vector3(0, 5, 0));
+		Frames(1);
+		Assert.Equal(spawner.cratePoolSize, Live<CratePickup>().Length);
 	}
 
 	[Fact]

@@ -13,7 +13,10 @@ public class SaveTests : TestGame
 		GameData.AddTokens(7);
 		GameData.SetCharacterUnlocked(3);
 		GameData.AddPoints(120);
+		// A longer temp file left by a failed swap leaves no tail behind.
+		File.WriteAllBytes(SavePath(".tmp"), new byte[4096]);
 		Assert.True(GameData.Save());
+		Assert.True(new FileInfo(SavePath(".dat")).Length < 4096);
 
 		byte[] file = File.ReadAllBytes(SavePath(".dat"));
 		Assert.DoesNotContain("0DF0D0D0", System.BitConverter.ToString(file).Replace("-", ""));
@@ -23,6 +26,8 @@ public class SaveTests : TestGame
 		Assert.Equal(7, GameData.playerTokens);
 		Assert.True(GameData.GetCharacterUnlocked(3));
 		Assert.Equal(120, GameData.highScore);
+		Assert.Equal(120, GameData.playerXP);
+		Assert.Equal(1, GameData.playerLevel);
 	}
 
 	[Fact]

@@ -227,6 +227,20 @@ public class WaterTests : TestGame
 	}
 
 	[Fact]
+	public void ASpawnerOverItsCapHoldsItsCycles()
+	{
+		PlayToWave();
+		var spawner = WaveManager.instance.spungeSpawner_A;
+		spawner.maxActiveObjects = 1;
+		for (int i = 0; i < 2; i++) { spawner.SpawnImmediate(i); Frames(3); }
+		spawner.externalControlled = false;
+		Frames(1);
+		Seconds(spawner.delayTime + 1);
+		Assert.True(WaveManager.instance.waveActive);
+		Assert.Equal(2, Live<Spunge>().Length);
+	}
+
+	[Fact]
 	public void ADraggedSpungeIsFlungAndLetGoAtTheSideOfTheScreen()
 	{
 		PlayToWave();
@@ -270,6 +284,14 @@ public class WaterTests : TestGame
 		Assert.Equal(25, GameData.GetScore());
 		Assert.Equal(0, WaveManager.instance.bombSpawner.activeObjects);
 		Assert.Equal(100, WaterVolume.remainingWater);
+
+		// One that never comes on screen explodes there and earns nothing.
+		bomb = SpawnBomb();
+		bomb.rBody.isKinematic = true;
+		bomb.xForm.position = new Vector3(30, 5, 0);
+		Until(() => !bomb.gameObject.activeSelf, 4);
+		Assert.True(bomb.dead);
+		Assert.Equal(25, GameData.GetScore());
 	}
 
 	[Fact]
