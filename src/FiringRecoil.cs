@@ -30,17 +30,17 @@ public class FiringRecoil : MonoBehaviour {
 		if(GameManager.instance.lastTouchPos.x > (Player.instance.turretBase.position.x + 2f))
 		{
 			if(GameManager.instance.currentWeapon == GameManager.Weapon.BeamLazer)
-				rBody.AddForce(Vector2.left * beamForce);
+				rBody.AddForce(-Vector2.left * beamForce);
 			else
-				rBody.AddForce(Vector2.left * force);
+				rBody.AddForce(-Vector2.left * force);
 
 		}
 		if(GameManager.instance.lastTouchPos.x < (Player.instance.turretBase.position.x - 2f))
 		{
 			if(GameManager.instance.currentWeapon == GameManager.Weapon.BeamLazer)
-				rBody.AddForce(-Vector2.left * beamForce);
+				rBody.AddForce(Vector2.left * beamForce);
 				else
-				rBody.AddForce(-Vector2.left * force);
+				rBody.AddForce(Vector2.left * force);
 
 		}
 
