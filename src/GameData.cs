@@ -23,7 +23,7 @@ public class GameData
 	public static int playerTokens = 0;
 	public static int playerXP = 0;
 	public static int playerLevel = 0;
-	static int[] powerupCount = new int[] { 3, 3, 3, 3 };
+	static int[] powerupCount = new int[] { POWERUP_COUNT_DEFAULT, POWERUP_COUNT_DEFAULT, POWERUP_COUNT_DEFAULT, POWERUP_COUNT_DEFAULT };
 	static int score = 0;
 	public static float scoreMultiplier = 1.0f;
     public static bool highScoreBeat = false;
@@ -495,7 +495,7 @@ public class GameData
 
 		// Minor versions 0 to 4 share one layout, and each newer minor only adds fields, so
 		// Load_v_0_X can read any of them and skip fields that a given version lacks.
-		if (versionMajor == 0 && versionMinor <= 4)
+		if (versionMajor == 0 && versionMinor <= VERSION_MINOR)
 		{
 			return Load_v_0_X(bin, versionMajor, versionMinor);
 		}
@@ -509,7 +509,7 @@ public class GameData
 	static bool Load_v_0_X(BinaryReader bin, ushort versionMajor, ushort versionMinor)
 	{
 		Debug.Assert(versionMajor == 0);
-		Debug.Assert(versionMinor <= 4);
+		Debug.Assert(versionMinor <= VERSION_MINOR);
 
 		flags = bin.ReadUInt32();
 		playerTokens = bin.ReadInt32();
