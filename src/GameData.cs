@@ -133,7 +133,7 @@ public class GameData
 	public static void AddPoints (int points) 
 	{
 		// The multiplied score is truncated toward zero. For example, 15 points at 1.5x adds 22.
-		int adjustedPoints = (int)(((float)points)*scoreMultiplier);
+		int adjustedPoints = (int)(points*scoreMultiplier);
 		score += adjustedPoints;
 		playerXP += adjustedPoints;
 		if (score > highScore) 
@@ -237,12 +237,10 @@ public class GameData
 		if (presentsCollected == 0)
 			return System.TimeSpan.Zero;
 
-		System.DateTime lastPresent = presentLastAwardedTime;
 		// The result is negative once the 6 hours have passed. For example, 7 hours after the last
 		// award it returns minus 1 hour.
-		System.DateTime nextPresent = lastPresent.AddHours(6);
-		System.DateTime currentTime = System.DateTime.UtcNow;
-		return nextPresent.Subtract(currentTime);
+		System.DateTime nextPresent = presentLastAwardedTime.AddHours(6);
+		return nextPresent.Subtract(System.DateTime.UtcNow);
 	}
 
 	public static int GetPresentsCollected()

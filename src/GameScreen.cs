@@ -90,7 +90,7 @@ public class GameScreen : MonoBehaviour {
 			int current = GameData.playerXP - lower;
 			int level = LevelTable.levelXP[GameData.playerLevel] - lower;
 			xpLabel.text = current + " / " + level;
-			xpProgressbar.fillAmount = (float)current / (float)level;
+			xpProgressbar.fillAmount = (float)current / level;
 		}
 	}
 	
@@ -179,11 +179,10 @@ public class GameScreen : MonoBehaviour {
 	}
 
 	Vector2 GetObjectScreenPosition(Vector3 worldPos) {
-		Vector2 VV = Camera.main.WorldToViewportPoint(worldPos);
+		Vector2 viewportPos = Camera.main.WorldToViewportPoint(worldPos);
 		// Viewport 0..1 is mapped to canvas units around the canvas centre. On a 1080-wide canvas,
 		// viewport x 0.75 gives 810 - 540 = 270.
-		Vector2 proportionalPosition = new Vector2(VV.x * canvasRect.sizeDelta.x - (canvasRect.sizeDelta.x * 0.5f), VV.y * canvasRect.sizeDelta.y - (canvasRect.sizeDelta.y * 0.5f));
-		return proportionalPosition;
+		return new Vector2(viewportPos.x * canvasRect.sizeDelta.x - (canvasRect.sizeDelta.x * 0.5f), viewportPos.y * canvasRect.sizeDelta.y - (canvasRect.sizeDelta.y * 0.5f));
 	}
 
 	void Update() {

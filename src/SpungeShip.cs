@@ -135,7 +135,7 @@ public class SpungeShip : MonoBehaviour {
 		if (Player.instance != null) {
 
 			// adjust face direction to match player position
-			bool polarity = Player.instance.transform.parent.position.x >= 0 ? true : false;
+			bool polarity = Player.instance.transform.parent.position.x >= 0;
 
 			if (polarity) {
 
